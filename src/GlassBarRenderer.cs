@@ -30,6 +30,16 @@ namespace dwmGlassBar
     }
 
     /// <summary>
+    /// Picks the renderer's state strip for an item: Normal for the bar's items, Main for the
+    /// central main button.
+    /// </summary>
+    public enum GlassBarItemType
+    {
+        Normal,
+        Main
+    }
+
+    /// <summary>
     /// Draws the bar caps, centre piece, thumb strips and item backgrounds from embedded PNG
     /// resources and fixed colours.
     /// </summary>
@@ -140,9 +150,10 @@ namespace dwmGlassBar
                 cm.Matrix00 = cm.Matrix11 = cm.Matrix22 = cm.Matrix44 = 1f;
                 cm.Matrix33 = opacity;
                 iatt.SetColorMatrix(cm);
-                // The source row is the slice height times the state index. Hot with 40 px slices
-                // reads rows 80 to 119, so bounds.Height must equal the slice height.
-                graphics.DrawImage(img, bounds, 0, bounds.Height * (int)state, img.Width, bounds.Height, GraphicsUnit.Pixel, iatt);
+                // The source row is the slice height, a quarter of the strip, times the state index.
+                // Hot with 40 px slices reads rows 80 to 119, stretched to bounds.
+                int sliceHeight = img.Height / 4;
+                graphics.DrawImage(img, bounds, 0, sliceHeight * (int)state, img.Width, sliceHeight, GraphicsUnit.Pixel, iatt);
             }
         }
 

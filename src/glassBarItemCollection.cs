@@ -33,6 +33,8 @@ namespace dwmGlassBar
             {
                 if (this.List[index] != value)
                 {
+                    // Like Add, the new item takes the bar as owner before it is stored.
+                    value.Owner = this._owner;
                     this.List[index] = value;
                     this.AlertChanged();
                 }
