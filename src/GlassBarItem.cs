@@ -127,11 +127,17 @@ namespace dwmGlassBar
                 if (_text != value)
                 {
                     _text = value;
-                    // A separator is the text "-" and is 3 px wide. Reassigning Icon reruns its
-                    // setter, so the width follows the icon again after leaving separator text.
+                    // A separator is the text "-" and is 3 px wide. Other text gives back the width
+                    // of the renderer's slice, and reassigning Icon reruns its setter, so the width
+                    // follows the icon where that is wider.
                     if (IsSeparator)
                         _clientrect.Width = 3;
-                    else Icon = Icon;
+                    else
+                    {
+                        if (_parent != null)
+                            _clientrect.Width = _parent.Renderer.GetItemBackgroundSize(_type).Width;
+                        Icon = Icon;
+                    }
                 }
             }
         }
@@ -187,12 +193,14 @@ namespace dwmGlassBar
             get { return _text == "-"; }
             set
             {
-                if (value == true)
+                // true keeps the text so that false can give it back.
+                if (value != IsSeparator)
                 {
-                    _oldtext = Text;
+                    if (value == true)
+                        _oldtext = Text;
+                    Text = value ? "-" : _oldtext;
                     AlertChanged(false);
                 }
-                Text = _oldtext;
             }
         }
 
@@ -232,9 +240,10 @@ namespace dwmGlassBar
             {
                 _parent = value;
                 // The base size is one state slice of the renderer's strip for this item type,
-                // widened if the icon is wider.
+                // widened if the icon is wider. A separator stays 3 px wide.
                 _clientrect.Size = _parent.Renderer.GetItemBackgroundSize(_type);
                 if ((_icon != null) && (_icon.Width > _clientrect.Width)) _clientrect.Width = _icon.Width;
+                if (IsSeparator) _clientrect.Width = 3;
             }
         }
 
