@@ -215,7 +215,11 @@ namespace dwmGlassBar
         public bool Visible
         {
             get { return _visible; }
-            set { _visible = value; }
+            set
+            {
+                _visible = value;
+                AlertChanged(false);
+            }
         }
 
         [Category("Appearance"),

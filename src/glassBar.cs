@@ -295,6 +295,13 @@ namespace dwmGlassBar
             // from the last paint.
             for (int i = 0; i < Items.Count; i++)
             {
+                // The right group starts 10 px past the centre piece and two separators.
+                if (half == i)
+                    offset = 10;
+                // Hidden items take no place and are not drawn.
+                if (!Items[i].Visible)
+                    continue;
+
                 if (i < half)
                 {
                     Items[i].Location = new Point(x + barLeftSize.Width + offset, itemTop);
@@ -302,10 +309,6 @@ namespace dwmGlassBar
                 }
                 else
                 {
-                    // The right group starts 10 px past the centre piece and two separators.
-                    if (half == i)
-                        offset = 10;
-
                     Items[i].Location = new Point(x + centerX + barCenterSize.Width + (2 * Renderer.SeparatorWidth) + offset, itemTop);
                     offset += _renderer.SeparatorWidth + Items[i].ClientRectangle.Width + rightFix;
                 }
@@ -410,7 +413,7 @@ namespace dwmGlassBar
         private glassBarItem GetItem()
         {
             // Reads the live cursor position, not the event's. The main item is tested first so it
-            // wins any overlap, and disabled items are never returned.
+            // wins any overlap, and disabled or hidden items are never returned.
             Point p = this.PointToClient(Cursor.Position);
             // A zero-size rectangle makes Contains include the right and bottom edges, unlike
             // Contains(Point).
@@ -419,7 +422,7 @@ namespace dwmGlassBar
             foreach (glassBarItem item in Items)
             {
                 if ((item.ClientRectangle.Contains(temp))
-                    && item.Enabled)
+                    && item.Enabled && item.Visible)
                     return item;
             }
             return null;
