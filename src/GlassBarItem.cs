@@ -174,7 +174,8 @@ namespace dwmGlassBar
                     // The outgoing state is kept so Draw can fade it out underneath the new one.
                     _lastState = _currectState;
                     _currectState = value;
-                    _animTimer.Enabled = true;
+                    // Without animations on the bar the new state shows at once.
+                    _animTimer.Enabled = (_parent == null) || _parent.UseAnimations;
                     AlertChanged();
                 }
             }
