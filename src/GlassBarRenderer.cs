@@ -55,7 +55,9 @@ namespace dwmGlassBar
         private Image _mainImg, _mainStates, _normalStates, _backItem;
         private ColorMatrix _mGreyscale;
         
-        private Dictionary<GlassBarItemType, Image> _imageForType;
+        // Only Normal and Main have a strip, set through MainStates and NormalStates. Any other
+        // item type throws KeyNotFoundException in the lookups below.
+        private Dictionary<GlassBarItemType, Image> _imageForType = new Dictionary<GlassBarItemType, Image>();
 
         public GlassBarRenderer(glassBar form)
         {
@@ -78,13 +80,6 @@ namespace dwmGlassBar
             this.MainStates = GetImage("MainItem.png");
             this.NormalStates = GetImage("Item.png");
             this._backItem = GetImage("ItemBack.png");
-            // Only Normal and Main have a strip. Any other item type throws KeyNotFoundException
-            // in the lookups below.
-            _imageForType = new Dictionary<GlassBarItemType, Image>()
-            {
-                { GlassBarItemType.Normal, this.NormalStates },
-                { GlassBarItemType.Main, this.MainStates }
-            };
         }
         internal static Image GetImage(string name) 
         {
@@ -110,12 +105,12 @@ namespace dwmGlassBar
         public Image MainStates
         {
             get { return _mainStates; }
-            set { _mainStates = value; }
+            set { _mainStates = _imageForType[GlassBarItemType.Main] = value; }
         }
         public Image NormalStates
         {
             get { return _normalStates; }
-            set { _normalStates = value; }
+            set { _normalStates = _imageForType[GlassBarItemType.Normal] = value; }
         }
 
         [Browsable(false)]
