@@ -170,6 +170,9 @@ namespace dwmGlassBar
                         case DrawState.Pushed:
                             _animReverse = true;
                             break;
+                        default:
+                            _animReverse = false;
+                            break;
                     }
                     // The outgoing state is kept so Draw can fade it out underneath the new one.
                     _lastState = _currectState;
@@ -244,6 +247,8 @@ namespace dwmGlassBar
             set
             {
                 _parent = value;
+                // The fade's ticks then run on the bar's thread, which paints and reads _alpha.
+                _animTimer.SynchronizingObject = _parent;
                 // The base size is one state slice of the renderer's strip for this item type,
                 // widened if the icon is wider. A separator stays 3 px wide.
                 _clientrect.Size = _parent.Renderer.GetItemBackgroundSize(_type);

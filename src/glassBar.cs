@@ -16,7 +16,7 @@ namespace dwmGlassBar
     {
         private Form _frmParent;
         bool _CompositionEnabled;
-        DwmMargins _frmMargins;
+        DwmMargins _frmMargins, _frmOwnMargins;
         private GlassBarRenderer _renderer;
         private glassBarItemCollection _items;
         private glassBarItem _mainItem;
@@ -39,7 +39,9 @@ namespace dwmGlassBar
         public glassBar()
         {
             InitializeComponent();
-            _tooltip = new ToolTip();
+            // The tooltip sits in components, so Dispose releases it with the bar.
+            components = new System.ComponentModel.Container();
+            _tooltip = new ToolTip(components);
             _tooltip.ShowAlways = true;
             _items = new glassBarItemCollection(this);
             _renderer = new GlassBarRenderer(this);
@@ -144,13 +146,17 @@ namespace dwmGlassBar
 
         public void UpdateDwmUI()
         {
-            // Starts from the form's current margins and widens only the edge the bar is docked
+            // Starts from the margins the form had before the bar first widened them, so a dock
+            // change leaves no glass on the old edge, and widens only the edge the bar is docked
             // to, using the bar's size. Fill covers the whole window.
+            Form oldParent = _frmParent;
             _frmParent = GetParentForm(this);
             if (_frmParent != null)
             {
                 this._CompositionEnabled = Dwm.Glass[_frmParent].Enabled;
-                this._frmMargins = Dwm.Glass[_frmParent].Margins;
+                if (_frmParent != oldParent)
+                    this._frmOwnMargins = Dwm.Glass[_frmParent].Margins;
+                this._frmMargins = this._frmOwnMargins;
                 switch (base.Dock)
                 {
                     case DockStyle.Top:
