@@ -173,10 +173,10 @@ namespace dwmGlassBar
                     {
                         graphics.FillRectangle(fillBrush, fillRect);
                     }
-                    DrawLine(graphics, _topDarkColor, bounds.Left, bounds.Top + 0x01, bounds.Right, bounds.Top + 0x01);
-                    DrawLine(graphics, _btmDarkColor, bounds.Left, bounds.Bottom - 0x02, bounds.Right, bounds.Bottom - 0x02);
+                    DrawLine(graphics, _topDarkColor, bounds.Left, bounds.Top + 1, bounds.Right, bounds.Top + 1);
+                    DrawLine(graphics, _btmDarkColor, bounds.Left, bounds.Bottom - 2, bounds.Right, bounds.Bottom - 2);
                     DrawLine(graphics, _topLiteColor, bounds.Left, bounds.Top, bounds.Right, bounds.Top);
-                    DrawLine(graphics, _btmLiteColor, bounds.Left, bounds.Bottom - 0x01, bounds.Right, bounds.Bottom - 0x01);
+                    DrawLine(graphics, _btmLiteColor, bounds.Left, bounds.Bottom - 1, bounds.Right, bounds.Bottom - 1);
                     break;
             }
         }
@@ -217,9 +217,9 @@ namespace dwmGlassBar
             // The fill and the dark arc use a rectangle inset by 1 px. The light outer arc uses
             // the full square.
             Rectangle rect = bounds;
-            rect.X += 0x01;
-            rect.Y += 0x01;
-            rect.Height -= 0x02;
+            rect.X += 1;
+            rect.Y += 1;
+            rect.Height -= 2;
             if (isRight)
                 bounds.Width += 2;
 
@@ -304,11 +304,11 @@ namespace dwmGlassBar
             {
                 case BarPart.Left:
                 case BarPart.Right:
-                    return new Size(0x10, 0x21);
+                    return new Size(16, 33);
                 case BarPart.Center:
-                    return new Size(0x28, 0x33);
+                    return new Size(40, 51);
                 case BarPart.Thumb:
-                    return new Size(0x01, 0x21);
+                    return new Size(1, 33);
             }
             return Size.Empty;
         }
