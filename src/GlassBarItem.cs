@@ -17,7 +17,7 @@ namespace dwmGlassBar
         private glassBar _parent;
         private Image _icon, _overlay;
         private Rectangle _clientrect;
-        private DrawState _currectState, _lastState;
+        private DrawState _currentState, _lastState;
 
         private float _alpha;
         private GlassBarItemType _type;
@@ -151,15 +151,15 @@ namespace dwmGlassBar
         [Browsable(false)]
         internal DrawState CurrentState
         {
-            get { return _currectState; }
+            get { return _currentState; }
             set
             {
-                if (_currectState != value)
+                if (_currentState != value)
                 {
                     // The direction depends on the old and new states. Normal to Pushed, Hot to
                     // Normal and any change out of Pushed run in reverse. Every other change runs
                     // forward.
-                    switch (_currectState)
+                    switch (_currentState)
                     {
                         case DrawState.Normal:
                             _animReverse = (value == DrawState.Pushed);
@@ -175,8 +175,8 @@ namespace dwmGlassBar
                             break;
                     }
                     // The outgoing state is kept so Draw can fade it out underneath the new one.
-                    _lastState = _currectState;
-                    _currectState = value;
+                    _lastState = _currentState;
+                    _currentState = value;
                     // Without animations on the bar the new state shows at once.
                     _animTimer.Enabled = (_parent == null) || _parent.UseAnimations;
                     AlertChanged();
@@ -294,7 +294,7 @@ namespace dwmGlassBar
                 r.DrawItemBackground(graphics, this.Type, this._lastState, OldAlpha, this._clientrect);
             }
 
-            r.DrawItemBackground(graphics, this.Type, this._currectState, alpha, this._clientrect);
+            r.DrawItemBackground(graphics, this.Type, this._currentState, alpha, this._clientrect);
 
             if (_icon != null)
             {
@@ -302,18 +302,18 @@ namespace dwmGlassBar
                 // starts at X + 4.
                 Point iconPoint = new Point(ClientRectangle.X - (_icon.Size.Width - ClientRectangle.Width) / 2,
                     ClientRectangle.Y - (_icon.Size.Height - ClientRectangle.Height) / 2);
-                r.DrawImage(graphics, this._icon, this._currectState, new Rectangle(iconPoint, _icon.Size));
+                r.DrawImage(graphics, this._icon, this._currentState, new Rectangle(iconPoint, _icon.Size));
             }
 
             if (_overlay != null)
             {
                 // The overlay shows only in Hot or Pushed and fades in with the same alpha as the
                 // background.
-                if ((this._currectState == DrawState.Hot) || (_currectState == DrawState.Pushed))
+                if ((this._currentState == DrawState.Hot) || (_currentState == DrawState.Pushed))
                 {
                     Point overlayPoint = new Point(ClientRectangle.X - (_overlay.Size.Width - ClientRectangle.Width) / 2,
                         ClientRectangle.Y - (_overlay.Size.Height - ClientRectangle.Height) / 2);
-                    r.DrawImage(graphics, this._overlay, this._currectState, alpha, new Rectangle(overlayPoint, _overlay.Size));
+                    r.DrawImage(graphics, this._overlay, this._currentState, alpha, new Rectangle(overlayPoint, _overlay.Size));
                 }
             }
         }

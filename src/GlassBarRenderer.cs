@@ -50,7 +50,7 @@ namespace dwmGlassBar
         protected Color _topLiteColor = Color.FromArgb(66, 217, 213, 226);
         protected Color _btmLiteColor = Color.FromArgb(85, 226, 223, 230);
         protected Color _fillColor = Color.FromArgb(65, 219, 231, 239);
-        private int _seperatorWidth = 1;
+        private int _separatorWidth = 1;
         private glassBar _glassBar;
         private Image _mainImg, _mainStates, _normalStates, _backItem;
         private ColorMatrix _mGreyscale;
@@ -59,9 +59,9 @@ namespace dwmGlassBar
         // item type throws KeyNotFoundException in the lookups below.
         private Dictionary<GlassBarItemType, Image> _imageForType = new Dictionary<GlassBarItemType, Image>();
 
-        public GlassBarRenderer(glassBar form)
+        public GlassBarRenderer(glassBar bar)
         {
-            this._glassBar = form;
+            this._glassBar = bar;
             // Puts the 0.299/0.587/0.114 luma weights into each of R, G and B, and scales alpha to
             // 0.3. Pure red becomes grey 0.299 at 30% opacity.
             this.GreyscaleColorMatrix = new ColorMatrix(new float[][]{
@@ -184,12 +184,12 @@ namespace dwmGlassBar
         [Category("Separator"), DefaultValue(1)]
         public int SeparatorWidth
         {
-            get { return _seperatorWidth; }
+            get { return _separatorWidth; }
             set
             {
-                if (_seperatorWidth != value)
+                if (_separatorWidth != value)
                 {
-                    _seperatorWidth = value;
+                    _separatorWidth = value;
                     // Separator width feeds the bar and item layout, so a change repaints the
                     // whole bar.
                     AlertChanged();

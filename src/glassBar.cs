@@ -15,7 +15,7 @@ namespace dwmGlassBar
     public class glassBar : UserControl
     {
         private Form _frmParent;
-        bool _CompositionEnabled;
+        bool _compositionEnabled;
         DwmMargins _frmMargins, _frmOwnMargins;
         private GlassBarRenderer _renderer;
         private glassBarItemCollection _items;
@@ -153,7 +153,7 @@ namespace dwmGlassBar
             _frmParent = GetParentForm(this);
             if (_frmParent != null)
             {
-                this._CompositionEnabled = Dwm.Glass[_frmParent].Enabled;
+                this._compositionEnabled = Dwm.Glass[_frmParent].Enabled;
                 if (_frmParent != oldParent)
                     this._frmOwnMargins = Dwm.Glass[_frmParent].Margins;
                 this._frmMargins = this._frmOwnMargins;
@@ -185,7 +185,7 @@ namespace dwmGlassBar
                 Dwm.Glass[_frmParent].Margins = this._frmMargins;
                 // With composition on, black lets the glass show through. Without it, the normal
                 // control colour is used.
-                if (this._CompositionEnabled)
+                if (this._compositionEnabled)
                 {
                     this.BackColor = Color.Black;
                 }
